@@ -1,0 +1,34 @@
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a session channel of type T over net.tcp to the application server's address, or to
+    /// the alternate address when the first one does not answer.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(String valueA, String valueB)
+        {
+            try
+            {
+                Channel = Abrir(valueA);
+            }
+            catch (CommunicationException)
+            {
+                Channel = Abrir(valueB);
+            }
+        }
+
+        private static T Abrir(String direccion)
+        {
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(direccion));
+            T channel = factory.CreateChannel();
+            ((IClientChannel)channel).Open();
+            return channel;
+        }
+    }
+}

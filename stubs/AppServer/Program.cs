@@ -4,10 +4,13 @@
 // Run: mono stubs/AppServer/bin/Debug/net48/AppServer.exe PORT
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using System.Xml;
 using AppServerBridge.ServiceReference;
@@ -154,6 +157,31 @@ namespace AppServer
         }
     }
 
+    // Mono sends neither a FaultException's own text nor a RelatesTo header with the fault, so the
+    // client would wait for its reply until it times out. This builds that fault itself.
+    public class Faltas : IServiceBehavior, IErrorHandler
+    {
+        public void AddBindingParameters(ServiceDescription servicio, ServiceHostBase host, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parametros) { }
+
+        public void Validate(ServiceDescription servicio, ServiceHostBase host) { }
+
+        public void ApplyDispatchBehavior(ServiceDescription servicio, ServiceHostBase host)
+        {
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers) dispatcher.ErrorHandlers.Add(this);
+        }
+
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), "http://www.w3.org/2005/08/addressing/soap/fault");
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
+        }
+    }
+
     public static class Program
     {
         public static void Main(string[] args)
@@ -166,6 +194,7 @@ namespace AppServer
                 operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
                 operacion.Behaviors.Add(new ConArreglos(operacion));
             }
+            host.Description.Behaviors.Add(new Faltas());
             host.Open();
             Console.WriteLine("AppServer listening on " + direccion);
             Thread.Sleep(Timeout.Infinite);

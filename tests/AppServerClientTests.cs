@@ -35,7 +35,7 @@ namespace AppServerBridge.Tests
             Assert.Equal(0, other.ProgramLogin(new object[] { "ana", "secreto" }, out var dataOut, out var error));
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
             Assert.Equal("", error);
-            Assert.ThrowsAny<Exception>(() => other.Set_Appserver("net.tcp://localhost:1/AppServer", "net.tcp://localhost:2/AppServer"));
+            Assert.ThrowsAny<System.ServiceModel.CommunicationException>(() => other.Set_Appserver("net.tcp://localhost:1/AppServer", "net.tcp://localhost:2/AppServer"));
         }
 
         [Fact]

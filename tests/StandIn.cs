@@ -27,13 +27,20 @@ namespace AppServerBridge.Tests
 
         public string Address => "net.tcp://localhost:" + Port + "/AppServer";
 
-        private void Start()
+        private static readonly string Exe = FindExe();
+
+        private static string FindExe()
         {
             var root = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "AppServerBridge.slnx"))) root = root.Parent;
+            return Path.Combine(root.FullName, "stubs/AppServer/bin/Debug/net48/AppServer.exe");
+        }
+
+        private void Start()
+        {
             process = new Process
             {
-                StartInfo = new ProcessStartInfo("mono", Path.Combine(root.FullName, "stubs/AppServer/bin/Debug/net48/AppServer.exe") + " " + Port)
+                StartInfo = new ProcessStartInfo("mono", Exe + " " + Port)
                 {
                     RedirectStandardOutput = true,
                     UseShellExecute = false,

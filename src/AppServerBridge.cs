@@ -575,10 +575,13 @@ namespace AppServerBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the old one. The contract requires a
-            // session, so a new channel carries no login state until ProgramLogin runs on it
-            // again.
+            // Each call replaces the channel and aborts the old one, which may be broken already.
+            // The contract requires a session, so a new channel carries no login state until
+            // ProgramLogin runs on it again.
+            var anterior = com;
             com = new KactusDiscovery.ServiceWrapper<AppServerBridge.ServiceReference.IAppServerContract>(valueA, valueB).Channel;
+            if (anterior != null)
+                ((System.ServiceModel.IClientChannel)anterior).Abort();
         }
 
 
@@ -591,8 +594,8 @@ namespace AppServerBridge
         #region IDisposable Members
 
         /// <summary>
-        /// Disposing before Set_Appserver has run does nothing. Only the current channel is closed,
-        /// not any channel that was replaced earlier.
+        /// Disposing before Set_Appserver has run does nothing. Only the current channel is closed;
+        /// Set_Appserver has already aborted any channel that it replaced.
         /// </summary>
         public void Dispose()
         {

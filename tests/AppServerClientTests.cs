@@ -35,6 +35,11 @@ namespace AppServerBridge.Tests
             Assert.Equal(0, other.ProgramLogin(new object[] { "ana", "secreto" }, out var dataOut, out var error));
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
             Assert.Equal("", error);
+            // Set_Appserver again lets go of the channel it replaces.
+            var replaced = (System.ServiceModel.ICommunicationObject)typeof(AppServerClient).GetField("com", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(other);
+            other.Set_Appserver(server.Address, server.Address);
+            Assert.Equal(System.ServiceModel.CommunicationState.Closed, replaced.State);
+            Assert.Equal(0, other.ProgramLogin(new object[] { "ana", "secreto" }, out _, out _));
             Assert.ThrowsAny<System.ServiceModel.CommunicationException>(() => other.Set_Appserver("net.tcp://localhost:1/AppServer", "net.tcp://localhost:2/AppServer"));
         }
 

@@ -12,7 +12,7 @@ namespace AppServerBridge
     public interface IAppServerClient
     {
         //-----CONECTIVIDAD ENTRE CAPAS -------------
-        void Set_Appserver(String valueA , String valueB);
+        void Set_Appserver(String direccion, String direccionAlterna);
 
         //----- GENERAL ----------------
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
@@ -36,8 +36,8 @@ namespace AppServerBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_direccion;
+        private string g_direccionAlterna;
 
         /// <summary>
         /// This forwards update deltas for a provider. Connection loss and timeouts are retried
@@ -557,7 +557,7 @@ namespace AppServerBridge
             // Reconnects with the address pair from the last Set_Appserver call and replays the
             // last login payload. If Set_Appserver or ProgramLogin never ran, both are null and
             // the reconnect cannot restore a session.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_direccion, g_direccionAlterna);
             // ProgramLogin is called through this class, so a connection or timeout error during
             // the re-login is not rethrown. It comes back as return value 0, with the message in
             // g_Txterror. Only a return value of 1 turns into a COM error here.
@@ -571,15 +571,15 @@ namespace AppServerBridge
         /// This must run before any other call, because com is null until it does. It also stores
         /// the address pair so InicializaServer can reuse it.
         /// </summary>
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String direccion, String direccionAlterna)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_direccion = direccion;
+            g_direccionAlterna = direccionAlterna;
             // Each call replaces the channel and aborts the old one, which may be broken already.
             // The contract requires a session, so a new channel carries no login state until
             // ProgramLogin runs on it again.
             var anterior = com;
-            com = new KactusDiscovery.ServiceWrapper<AppServerBridge.ServiceReference.IAppServerContract>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<AppServerBridge.ServiceReference.IAppServerContract>(direccion, direccionAlterna).Channel;
             if (anterior != null)
                 ((System.ServiceModel.IClientChannel)anterior).Abort();
         }

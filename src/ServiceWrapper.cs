@@ -11,15 +11,15 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String direccion, String direccionAlterna)
         {
             try
             {
-                Channel = Abrir(valueA);
+                Channel = Abrir(direccion);
             }
             catch (CommunicationException)
             {
-                Channel = Abrir(valueB);
+                Channel = Abrir(direccionAlterna);
             }
         }
 

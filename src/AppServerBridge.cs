@@ -456,8 +456,7 @@ namespace AppServerBridge
                 // A non-array argument throws InvalidCastException inside the try block. It is
                 // reported as a COMException with the type name.
                 object[] pDataIn = (object[])pDataIN;
-                int retorno = com.GenerarRMT(pDataIn);
-                return retorno;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.ServiceModel.FaultException e)
             {
